@@ -10,8 +10,8 @@ namespace WindowsFormsApp1
     public class Update : Form
     {
         // HTTP Settings
-        private const string versionUrl = "https://updates.example/API/raw/refs/heads/main/version.txt";
-        private const string executableUrl = "https://updates.example/API/raw/refs/heads/main/Neon%20X%20Executor.exe";
+        private readonly string versionUrl = Environment.GetEnvironmentVariable("UPDATE_VERSION_URL") ?? "https://updates.example/API/raw/refs/heads/main/version.txt";
+        private readonly string executableUrl = Environment.GetEnvironmentVariable("UPDATE_EXECUTABLE_URL") ?? "https://updates.example/API/raw/refs/heads/main/Neon%20X%20Executor.exe";
 
         // File Settings
         private readonly string currentVersionFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ver.dll");        
@@ -95,6 +95,7 @@ namespace WindowsFormsApp1
                     await Task.Delay(2000);
 
                     Form1 main = new Form1();
+                    main.FormClosed += (s, e) => this.Close();
                     main.Show();
                     this.Hide();
                 }
