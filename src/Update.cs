@@ -59,7 +59,7 @@ namespace WindowsFormsApp1
             // Logo Fade-in
             for (int i = 0; i <= 100; i += 10)
             {
-                statusLabel.ForeColor = System.Drawing.Color.FromArgb(i, statusLabel.ForeColor);
+                statusLabel.ForeColor = System.Drawing.Color.FromArgb(i * 255 / 100, statusLabel.ForeColor);
                 await Task.Delay(30);
             }
         }
@@ -124,6 +124,7 @@ namespace WindowsFormsApp1
                 string currentDir = Path.GetDirectoryName(currentExePath);
                 string finalExePath = Path.Combine(currentDir, Path.GetFileName(currentExePath));
                 string batchFile = Path.Combine(Path.GetTempPath(), "NeonXUpdate.bat");
+                string versionPath = Path.Combine(Path.GetTempPath(), "NeonXUpdate_version.txt");
 
                 // Datei herunterladen
                 using (WebClient client = new WebClient())
@@ -132,8 +133,8 @@ namespace WindowsFormsApp1
                     await client.DownloadFileTaskAsync(new Uri(executableUrl), downloadPath);
                 }
 
-                // Neue Version speichern
-                await DownloadFileAsync(versionUrl, currentVersionFile);
+                // Neue Version zwischenspeichern, das Skript übernimmt sie nach dem Austausch
+                await DownloadFileAsync(versionUrl, versionPath);
 
                 // Update-Skript erstellen
                 statusLabel.Text = "Preparing update...";
@@ -145,7 +146,7 @@ namespace WindowsFormsApp1
 timeout /t 1 /nobreak >nul
 taskkill /f /im ""{Path.GetFileName(currentExePath)}"" >nul 2>&1
 del ""{finalExePath}"" >nul 2>&1
-move /y ""{downloadPath}"" ""{finalExePath}"" >nul
+move /y ""{downloadPath}"" ""{finalExePath}"" >nul && move /y ""{versionPath}"" ""{currentVersionFile}"" >nul
 start """" ""{finalExePath}""
 del ""%~f0""";
 

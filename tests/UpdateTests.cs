@@ -121,8 +121,10 @@ public class UpdateTests
     {
         string download = Path.Combine(Path.GetTempPath(), "NeonXUpdate_temp.exe");
         string script = Path.Combine(Path.GetTempPath(), "NeonXUpdate.bat");
+        string version = Path.Combine(Path.GetTempPath(), "NeonXUpdate_version.txt");
         File.Delete(download);
         File.Delete(script);
+        File.Delete(version);
         File.Delete(versionFile);
         if (current != null) File.WriteAllText(versionFile, current);
 
@@ -131,9 +133,11 @@ public class UpdateTests
         Assert.Contains($"Update available: v2.0.0 (Current: v{current ?? "0.0.0"})", statuses);
         Assert.Contains(statuses, s => s.StartsWith("Downloading update... ") && s.EndsWith("%"));
         Assert.Equal(build, File.ReadAllBytes(download));
-        Assert.Equal("2.0.0", File.ReadAllText(versionFile));
+        // the script, which can't start here, installs the new version only after the build
+        Assert.Equal(current, File.Exists(versionFile) ? File.ReadAllText(versionFile) : null);
         string exe = Process.GetCurrentProcess().MainModule.FileName;
-        Assert.Contains($"move /y \"{download}\" \"{exe}\"", File.ReadAllText(script));
+        Assert.Equal("2.0.0", File.ReadAllText(version));
+        Assert.Contains($"move /y \"{download}\" \"{exe}\" >nul && move /y \"{version}\" \"{versionFile}\"", File.ReadAllText(script));
         Assert.StartsWith("Update failed: ", statuses.Last());
     }
 
